@@ -40,11 +40,9 @@ namespace SetupControl
                 hklm.Close();
                 return false;
             }
-            // The comparison is case-sensitive, so a subkey differing only in case counts as
-            // absent.
             foreach (string tmpName in aimdir.GetSubKeyNames())
             {
-                if ("EDGT" == tmpName)
+                if (string.Equals("EDGT", tmpName, StringComparison.OrdinalIgnoreCase))
                 {
                     aimdir.Close();
                     software.Close();
