@@ -22,22 +22,22 @@ namespace SetupControl
         /// <returns></returns>
         public bool IsRegeditItemExist()
         {
-            RegistryKey hklm = Registry.CurrentUser;
-            if (null == hklm)
+            RegistryKey hkcu = Registry.CurrentUser;
+            if (null == hkcu)
             {
                 return false;
             }
-            RegistryKey software = hklm.OpenSubKey("SOFTWARE");
+            RegistryKey software = hkcu.OpenSubKey("SOFTWARE");
             if (null == software)
             {
-                hklm.Close();
+                hkcu.Close();
                 return false;
             }
             RegistryKey aimdir = software.OpenSubKey("EasyDrive");
             if (null == aimdir)
             {
                 software.Close();
-                hklm.Close();
+                hkcu.Close();
                 return false;
             }
             foreach (string tmpName in aimdir.GetSubKeyNames())
@@ -46,13 +46,13 @@ namespace SetupControl
                 {
                     aimdir.Close();
                     software.Close();
-                    hklm.Close();
+                    hkcu.Close();
                     return true;
                 }
             }
             aimdir.Close();
             software.Close();
-            hklm.Close();
+            hkcu.Close();
             return false;
         }
 
@@ -64,14 +64,14 @@ namespace SetupControl
             {
                 if (IsRegeditItemExist())
                 {
-                    RegistryKey hklm = Registry.CurrentUser;
+                    RegistryKey hkcu = Registry.CurrentUser;
                     // Both keys are opened writable because DeleteSubKeyTree needs write access.
-                    RegistryKey software = hklm.OpenSubKey("SOFTWARE", true);
+                    RegistryKey software = hkcu.OpenSubKey("SOFTWARE", true);
                     RegistryKey aimdir = software.OpenSubKey("EasyDrive", true);
                     aimdir.DeleteSubKeyTree("EDGT");
                     aimdir.Close();
                     software.Close();
-                    hklm.Close();
+                    hkcu.Close();
                 }
                 else
                 {
